@@ -51,6 +51,9 @@ public class Course(CourseSeed seed)
     private readonly Dictionary<string, int> _medals = [];
     private readonly List<ChatMessage> _messages = [];
     private readonly Dictionary<string, Question> _questions = [];
+    // Events the teacher's IM and streaming stand-ins poll: each GET takes and clears one queue.
+    private readonly List<object> _imEvents = [];
+    private readonly List<object> _streamEvents = [];
     private bool _stageOpen = true;
     private bool _allChatMuted;
     private bool _ended;
@@ -112,7 +115,7 @@ public class Course(CourseSeed seed)
         _ended = true;
         _stage.Clear();
         _online.Clear();
-        // IM: a later issue queues the courseEnd command for the students here.
+        Command("courseEnd", new { });
         return Envelope.Ok(new EndCourseData { Duration = _actualStart == 0 ? 0 : NowMs / 1000 - _actualStart });
     }
 
@@ -130,6 +133,7 @@ public class Course(CourseSeed seed)
         {
             if (_stage.Count >= Seed.MicroLimit) return Envelope.Fail(60002, "连麦人数超出限制", new MicroAssignData { MicroLimit = true });
             _stage.Add(uid);
+            _streamEvents.Add(new { type = "video", uid, available = true });
         }
 
         return Envelope.Ok(new MicroAssignData());
@@ -137,7 +141,7 @@ public class Course(CourseSeed seed)
 
     public Envelope StopMicro(List<string> uids)
     {
-        _stage.RemoveAll(uids.Contains);
+        foreach (var uid in uids.Where(_stage.Remove)) _streamEvents.Add(new { type = "video", uid, available = false });
         return Envelope.Ok();
     }
 
@@ -185,9 +189,14 @@ public class Course(CourseSeed seed)
 
     public Envelope SendMessage(string text)
     {
-        var id = $"m{_messages.Count + 1}";
-        _messages.Add(new ChatMessage(Seed.Teacher.Uid, id, text, (ulong)NowMs) { UserName = Seed.Teacher.Name });
-        return Envelope.Ok(new ChatMessageInfo { MessageId = id });
+        return Envelope.Ok(new ChatMessageInfo { MessageId = AddMessage(Seed.Teacher.Uid, Seed.Teacher.Name, text).MessageId });
+    }
+
+    private ChatMessage AddMessage(string uid, string name, string text)
+    {
+        var message = new ChatMessage(uid, $"m{_messages.Count + 1}", text, (ulong)NowMs) { UserName = name };
+        _messages.Add(message);
+        return message;
     }
 
     /// <summary>Type 1 is a choice question (DataType 0); else an activity, whose JSON holds its DataType.</summary>
@@ -211,8 +220,26 @@ public class Course(CourseSeed seed)
         if (!_roster.ContainsKey(uid)) return NotOnRoster(uid);
         if (_kicked.Contains(uid)) return Envelope.Fail(4105, "已被移出教室");
         if (!_online.Contains(uid)) _online.Add(uid);
-        // IM: a later issue queues the Join notify and the studentEnter command here.
+        _imEvents.Add(new { type = "notify", notifyType = "Join", uid });
+        Command("studentEnter", Student(uid));
         return Envelope.Ok();
+    }
+
+    public Envelope Leave(string uid)
+    {
+        if (!_roster.ContainsKey(uid)) return NotOnRoster(uid);
+        _online.Remove(uid);
+        _stage.Remove(uid);
+        _imEvents.Add(new { type = "notify", notifyType = "Exit", uid });
+        return Envelope.Ok();
+    }
+
+    public Envelope Chat(string uid, string text)
+    {
+        if (!_roster.ContainsKey(uid)) return NotOnRoster(uid);
+        var message = AddMessage(uid, _roster[uid], text);
+        _imEvents.Add(new { type = "message", message });
+        return Envelope.Ok(new ChatMessageInfo { MessageId = message.MessageId });
     }
 
     public Envelope Answer(RequestBody body)
@@ -220,8 +247,27 @@ public class Course(CourseSeed seed)
         if (!_questions.TryGetValue(body.QuestionUid, out var question) || !question.IsOpen) return Envelope.Fail(4103, "题目不存在或已结束");
         if (!_roster.ContainsKey(body.Uid)) return NotOnRoster(body.Uid);
         question.Answers[body.Uid] = new StudentAnswer { StudentId = body.Uid, Answer = body.Answer, IsRight = body.IsRight, Duration = body.Duration };
+        Command("questionAnswer", new AnswerNotifyInfo { QuestionUid = body.QuestionUid, StudentId = body.Uid });
         return Envelope.Ok();
     }
+
+    /// <summary>Queues an IM event (<paramref name="im"/>) or a stream event as given.</summary>
+    public Envelope QueueEvent(bool im, JsonElement e)
+    {
+        (im ? _imEvents : _streamEvents).Add(e);
+        return Envelope.Ok();
+    }
+
+    public Envelope TakeEvents(bool im)
+    {
+        var queue = im ? _imEvents : _streamEvents;
+        var events = queue.ToList();
+        queue.Clear();
+        return Envelope.Ok(events);
+    }
+
+    /// <summary>An IM room command: ImMessageFormat {action, content}.</summary>
+    private void Command(string action, object content) => _imEvents.Add(new { type = "command", command = new { action, content } });
 
     private OnlineStudent Student(string uid) => new() { Uid = uid, Name = _roster.GetValueOrDefault(uid, string.Empty) };
 

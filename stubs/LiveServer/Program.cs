@@ -47,6 +47,19 @@ namespace LiveServer
             // What students' apps would do, for trying the lesson without them.
             live.MapPost("/join", (string liveId, RequestBody b) => With(liveId, c => c.Join(b.Uid)));
             live.MapPost("/answer", (string liveId, RequestBody b) => With(liveId, c => c.Answer(b)));
+            live.MapPost("/leave", (string liveId, RequestBody b) => With(liveId, c => c.Leave(b.Uid)));
+            live.MapPost("/chat", (string liveId, RequestBody b) => With(liveId, c => c.Chat(b.Uid, b.Text)));
+            live.MapPost("/events/im", (string liveId, JsonElement e) => With(liveId, c => c.QueueEvent(true, e)));
+            live.MapPost("/events/stream", (string liveId, JsonElement e) => With(liveId, c => c.QueueEvent(false, e)));
+
+            // What the teacher's IM and streaming stand-ins call.
+            live.MapGet("/events/im", (string liveId) => With(liveId, c => c.TakeEvents(true)));
+            live.MapGet("/events/stream", (string liveId) => With(liveId, c => c.TakeEvents(false)));
+            live.MapPost("/command", (string liveId, RequestBody b) => With(liveId, _ =>
+            {
+                app.Logger.LogInformation("IM command to {Uid}: {Command}", b.Uid, b.Command);
+                return Envelope.Ok();
+            }));
             return app;
         }
     }
@@ -67,6 +80,8 @@ namespace LiveServer
         public bool On { get; set; }
         public bool IsEnabled { get; set; }
         public string Message { get; set; } = string.Empty;
+        public string Text { get; set; } = string.Empty;
+        public string Command { get; set; } = string.Empty;
         public int QuestionType { get; set; }
         public string QuestionJson { get; set; } = "{}";
         public string QuestionUid { get; set; } = string.Empty;

@@ -35,9 +35,6 @@ public class MuteChatMessage : ChatMessage
         : base(string.Empty, string.Empty, isChatOn ? "已取消全体禁言" : "已开启全体禁言",
                (ulong)Utils.DateTimeUtil.ToTimestamp(DateTime.Now))
     {
-        IsChatOn = isChatOn;
         HasBeenRead = true;
     }
-
-    public bool IsChatOn { get; }
 }

@@ -95,8 +95,6 @@ public class ActivityQuestionData
 {
     public string? CoursewareId { get; set; }
 
-    public string? ActivityId { get; set; }
-
     /// <summary>2 配对活动，3 计时配对活动</summary>
     public int DataType { get; set; }
 }
@@ -104,8 +102,6 @@ public class ActivityQuestionData
 /// <summary>答题卡的选择题</summary>
 public class ChoiceQuestionData
 {
-    public int DataType { get; set; }
-
     public int OptionCount { get; set; }
 
     /// <summary>正确选项，如 "A" 或 "AC"</summary>

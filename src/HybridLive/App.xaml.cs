@@ -16,6 +16,7 @@ public partial class App : SingleInstanceApp
 
     protected override void OnStartup(StartupEventArgs e)
     {
+        IPCServer.ServerProxy.Instance.Initialize();
         var module = new HybridLiveModule(ViewModel, ViewProvider);
         module.StartLive();
         base.OnStartup(e);

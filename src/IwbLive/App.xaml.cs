@@ -17,6 +17,7 @@ public partial class App : SingleInstanceApp
 
     protected override void OnStartup(StartupEventArgs e)
     {
+        IPCServer.ServerProxy.Instance.Initialize();
         var module = new IwbLiveModule(ViewModel, ViewProvider);
         module.StartLive();
         base.OnStartup(e);

@@ -540,6 +540,7 @@ internal abstract class LiveModuleBase
                 {
                     data = await GetOnlineMemberInfoAsync(pageNo++);
                     if (data == null) break;
+                    await _viewModel.StudentList.UpdateStudentList(data.OnlineStudents);
                     count      += data.OnlineStudents.Count;
                     totalCount =  data.TotalCount;
                 }
@@ -1018,7 +1019,7 @@ internal abstract class LiveModuleBase
         else
         {
             _viewModel.ChatViewModel.IsMuted = !on;
-            _viewModel.ChatViewModel.ToastMessages.Add(on ? "取消禁言失败" : "全体禁言失败");
+            _viewModel.ChatViewModel.ToastMessages.Add(on ? "全体禁言失败" : "取消禁言失败");
         }
     }
 
@@ -1085,8 +1086,8 @@ internal abstract class LiveModuleBase
                         };
         var json = JsonConvert.SerializeObject(imMessage);
         ImProvider?.SendSingleCommandAsync(json, uid);
-        var ex   = mute ? "UnmuteRemote" : "MuteRemote";
-        var text = mute ? "取消静音" : "静音";
+        var ex   = mute ? "MuteRemote" : "UnmuteRemote";
+        var text = mute ? "静音" : "取消静音";
         Collections.ReportFlowInfo(ex, $"{text} 学生 {student.Name} {student.Uid}", json);
     }
 

@@ -67,7 +67,7 @@ public class LiveWebService : ILiveWebService
 
     public async Task<IResponse<ChatMessagesInfo?>> PullChatHistoryMessagesAsync(string liveId, string lastMessageId, int count) =>
         await SendAsync<Response<ChatMessagesInfo?>>(HttpMethod.Get, liveId,
-                                                     $"messages?lastMessageId={Uri.EscapeDataString(lastMessageId)}&count={count}");
+                                                     $"messages?lastMessageId={Uri.EscapeDataString(lastMessageId ?? "")}&count={count}");
 
     public async Task<IResponse<ChatMessageInfo>> SendChatMessageAsync(string liveId, string message) =>
         await SendAsync<Response<ChatMessageInfo>>(HttpMethod.Post, liveId, "messages", new { message });

@@ -17,7 +17,6 @@ public partial class HybridAnswerSheetWindow
     private void OnPublishClick(object sender, RoutedEventArgs e) =>
         UICommands.SendChoiceQuestionCommand?.Execute(new ChoiceQuestionData
         {
-            DataType = 0,
             OptionCount = _viewModel.Setting.OptionCount,
             CorrectAnswer = _viewModel.Setting.CorrectAnswer,
         });

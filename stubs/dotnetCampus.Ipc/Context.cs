@@ -29,9 +29,6 @@ namespace dotnetCampus.Ipc.Threading
 {
     public enum IpcTaskScheduling
     {
-        /// <summary>Messages are handled on the thread pool, side by side.</summary>
-        GlobalConcurrent,
-
         /// <summary>A peer's messages are handled one at a time, in the order they came.</summary>
         LocalOneByOne,
     }

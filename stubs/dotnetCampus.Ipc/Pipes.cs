@@ -9,7 +9,6 @@ using System.IO.Pipes;
 using System.Text;
 using dotnetCampus.Ipc.Context;
 using dotnetCampus.Ipc.Messages;
-using dotnetCampus.Ipc.Threading;
 
 namespace dotnetCampus.Ipc.Pipes;
 
@@ -128,11 +127,9 @@ public class PeerProxy
         {
             while (true)
             {
+                // LocalOneByOne: a peer's messages are handled one at a time, in order.
                 var (kind, id, message) = await IpcFrame.ReadAsync(pipe);
-                if (configuration.IpcTaskScheduling == IpcTaskScheduling.LocalOneByOne)
-                    await HandleAsync(kind, id, message, configuration);
-                else
-                    _ = Task.Run(() => HandleAsync(kind, id, message, configuration));
+                await HandleAsync(kind, id, message, configuration);
             }
         }
         catch (Exception e) when (e is IOException or ObjectDisposedException or OperationCanceledException)

@@ -11,6 +11,7 @@ public partial class HybridLiveWindow
 
     public HybridLiveWindow(HybridLiveViewModel viewModel)
     {
+        ViewModelBase.UseCurrentContext();
         InitializeComponent();
         DataContext = _viewModel = viewModel;
     }

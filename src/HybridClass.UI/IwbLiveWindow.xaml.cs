@@ -7,6 +7,7 @@ public partial class IwbLiveWindow
 {
     public IwbLiveWindow(IwbLiveViewModel viewModel)
     {
+        ViewModelBase.UseCurrentContext();
         InitializeComponent();
         DataContext = viewModel;
     }

@@ -8,7 +8,7 @@ public class ChatViewModel : ViewModelBase
     /// <summary>全体禁言</summary>
     public bool IsMuted { get; set => SetProperty(ref field, value); }
 
-    public ObservableCollection<ChatMessage> ChatMessages { get; } = new();
+    public ChatMessageCollection ChatMessages { get; } = new();
 
     public ObservableCollection<string> ToastMessages { get; } = new();
 
@@ -20,4 +20,16 @@ public class ChatViewModel : ViewModelBase
         QuickAnswers.Clear();
         replies.ForEach(QuickAnswers.Add);
     });
+}
+
+/// <summary>聊天消息按时间排序，同一 MessageId 只出现一次（历史消息与 IM 消息会重叠）；没有 MessageId 的提示总是加入</summary>
+public class ChatMessageCollection : ObservableCollection<ChatMessage>
+{
+    protected override void InsertItem(int index, ChatMessage item)
+    {
+        if (!string.IsNullOrEmpty(item.MessageId) && this.Any(m => m.MessageId == item.MessageId)) return;
+        index = Count;
+        while (index > 0 && this[index - 1].Timestamp > item.Timestamp) index--;
+        base.InsertItem(index, item);
+    }
 }

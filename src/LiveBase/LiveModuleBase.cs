@@ -173,12 +173,20 @@ internal abstract class LiveModuleBase
     public async Task InitIM(ImInfo imInfo)
     {
         ImProvider                    =  ImServiceFactory.GetIMShareInstance(imInfo);
+        // 重试时是同一个实例，先注销再重新注册事件
+        ImProvider.Disconnected       -= ImProviderOnDisconnected;
         ImProvider.Disconnected       += ImProviderOnDisconnected;
+        ImProvider.OnMicroApply       -= ImProviderOnOnMicroApply;
         ImProvider.OnMicroApply       += ImProviderOnOnMicroApply;
+        ImProvider.OnMicroResult      -= ImProviderOnOnMicroResult;
         ImProvider.OnMicroResult      += ImProviderOnOnMicroResult;
+        ImProvider.OnRoomNotify       -= ImProviderOnOnRoomNotify;
         ImProvider.OnRoomNotify       += ImProviderOnOnRoomNotify;
+        ImProvider.OnAccountKick      -= ImProviderOnOnAccountKick;
         ImProvider.OnAccountKick      += ImProviderOnOnAccountKick;
+        ImProvider.OnReceiveRoomMessage -= ImProviderOnReceiveRoomMessage;
         ImProvider.OnReceiveRoomMessage += ImProviderOnReceiveRoomMessage;
+        ImProvider.OnReceiveRoomCommand -= ImProviderOnOnReceiveRoomCommand;
         ImProvider.OnReceiveRoomCommand += ImProviderOnOnReceiveRoomCommand;
         await ImProvider.JoinRoomAsync(GlobalInformation.CommandOptions.UserId, imInfo.Param);
     }
@@ -347,6 +355,7 @@ internal abstract class LiveModuleBase
             try
             {
                 LiveProvider = LiveServiceFactory.GetLiveShareInstance(liveInfo);
+                UnregisterLiveEvent(LiveProvider);
                 RegisterLiveEvent(LiveProvider);
                 var params1 = LiveServiceFactory.GetLiveDynamicParams(liveInfo.Type);
                 await LiveProvider.StartPushAsync(liveInfo.PushParam, params1);

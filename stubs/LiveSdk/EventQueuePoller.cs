@@ -34,7 +34,7 @@ internal sealed class EventQueuePoller
     }
 
     /// <param name="raise">called with each event, in order</param>
-    /// <param name="unreachable">called once, and polling ends, after <see cref="MaxFailures"/> failed polls in a row</param>
+    /// <param name="unreachable">called once, and polling ends until the next Start, after <see cref="MaxFailures"/> failed polls in a row</param>
     public void Start(Action<JObject> raise, Action? unreachable = null)
     {
         if (_cts != null) return;
@@ -58,6 +58,7 @@ internal sealed class EventQueuePoller
                     if (++failures == MaxFailures && unreachable != null)
                     {
                         Log.Error($"[LiveSdk] 无法连接后台 {_queue}", e);
+                        Stop();
                         unreachable();
                         return;
                     }

@@ -30,7 +30,8 @@ public class IpcProvider(string pipeName, IpcConfiguration configuration) : IDis
 
     public event EventHandler<PeerConnectedArgs>? PeerConnected;
 
-    public void StartServer() => _ = ListenAsync();
+    // Off the caller's (UI) thread, so that peers are accepted and read while it is busy.
+    public void StartServer() => _ = Task.Run(ListenAsync);
 
     private async Task ListenAsync()
     {

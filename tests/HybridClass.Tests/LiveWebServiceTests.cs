@@ -1,11 +1,14 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using HybridClass.Core.IM.General;
 using HybridClass.Core.WebService;
 using HybridClass.Models;
 using HybridClass.Models.Interfaces;
 using LiveServer;
+using LiveSdk;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
 
 namespace HybridClass.Tests.WebService;
 
@@ -158,5 +161,36 @@ public class LiveWebServiceTests : IAsyncLifetime
         Assert.Equal(0, end.Data!.DataType);
         var studentAnswer = Assert.Single(end.Data.AnswerList);
         Assert.Equal(("s1", "A", true, 1500L), (studentAnswer.StudentId, studentAnswer.Answer, studentAnswer.IsRight, studentAnswer.Duration));
+    }
+
+    [Fact]
+    public async Task RoomCommands_AsQueued_ReadTheWayLiveModuleBaseReadsThem()
+    {
+        GlobalInformation.CommandOptions.LiveId = CourseId;
+        var questionUid = (await _service.SendQuestionAsync(CourseId, 1, "{}")).Data!.QuestionUid;
+        using var client = new HttpClient();
+        var url = $"{GlobalInformation.CommandOptions.ServerUrl}/api/live/{CourseId}";
+        (await client.PostAsJsonAsync(url + "/join", new { uid = "s1" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync(url + "/answer", new { questionUid, uid = "s1", answer = "A", isRight = true, duration = 1 }))
+            .EnsureSuccessStatusCode();
+        var commands = new List<string>();
+        var both = new TaskCompletionSource();
+        using var im = new InstantMessagingStandIn();
+        im.OnReceiveRoomCommand += (_, e) =>
+        {
+            lock (commands)
+            {
+                commands.Add(e.Command);
+                if (commands.Count == 2) both.SetResult();
+            }
+        };
+
+        await im.JoinRoomAsync("teacher-1", CourseId);
+        await both.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        var read = commands.Select(JsonConvert.DeserializeObject<ImMessageFormat>).ToDictionary(c => c!.Action, c => c!.Content.ToString()!);
+        Assert.Equal("s1", JsonConvert.DeserializeObject<OnlineStudent>(read["studentEnter"])!.Uid);
+        var answer = JsonConvert.DeserializeObject<AnswerNotifyInfo>(read["questionAnswer"])!;
+        Assert.Equal((questionUid, "s1"), (answer.QuestionUid, answer.StudentId));
     }
 }

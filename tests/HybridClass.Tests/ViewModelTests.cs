@@ -1,6 +1,9 @@
 using HybridClass.Models;
 using HybridClass.UI;
 
+// A view model's changes go to one UI context that a test may set: no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace HybridClass.Tests.ViewModels;
 
 public class StudentListViewModelTests
@@ -57,28 +60,28 @@ public class StudentListViewModelTests
     }
 
     [Fact]
-    public void AddStudent_FromAnotherThread_IsPostedToTheContextItWasMadeOn()
+    public void AddStudent_FromAnotherThread_IsPostedToTheContextTheMainWindowHandedOver()
     {
+        var list = new StudentListViewModel(); // as the Apps build it: before WPF's context is in place
         var context = new QueueContext();
         SynchronizationContext? previous = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(context);
-        StudentListViewModel list;
         try
         {
-            list = new StudentListViewModel();
+            ViewModelBase.UseCurrentContext(); // as the main windows do
+            var imThread = new Thread(() => list.AddStudent(Student("1")));
+            imThread.Start();
+            imThread.Join();
+            Assert.Empty(list.Students);
+
+            context.RunAll();
+            Assert.Single(list.Students);
         }
         finally
         {
             SynchronizationContext.SetSynchronizationContext(previous);
+            ViewModelBase.UseCurrentContext();
         }
-
-        var imThread = new Thread(() => list.AddStudent(Student("1")));
-        imThread.Start();
-        imThread.Join();
-        Assert.Empty(list.Students);
-
-        context.RunAll();
-        Assert.Single(list.Students);
     }
 
     private class QueueContext : SynchronizationContext
@@ -103,6 +106,23 @@ public class StudentListViewModelTests
                 item.callback(item.state);
             }
         }
+    }
+}
+
+public class ChatViewModelTests
+{
+    [Fact]
+    public void ChatMessages_StayInTimeOrderAndEachMessageOnce()
+    {
+        var chat = new ChatViewModel();
+        chat.ChatMessages.Add(new ChatMessage("s1", "m3", "新消息", 300));
+        chat.ChatMessages.Add(new ChatMessage("s1", "m1", "更早的消息", 100));
+        chat.ChatMessages.Add(new ChatMessage("s2", "m2", "中间的消息", 200));
+        chat.ChatMessages.Add(new ChatMessage("s1", "m1", "更早的消息", 100));
+        chat.ChatMessages.Add(new MuteChatMessage(false));
+        chat.ChatMessages.Add(new MuteChatMessage(true));
+
+        Assert.Equal(new[] { "m1", "m2", "m3", "", "" }, chat.ChatMessages.Select(m => m.MessageId));
     }
 }
 

@@ -10,7 +10,7 @@ public class ImMessageFormat
 
     /// <summary>收到时是 JSON 对象，ToString() 得到它的 JSON 文本；发送时是 JSON 字符串</summary>
     [JsonProperty("content")]
-    public object Content { get; set; } = string.Empty;
+    public object Content { get; set; } = null!;
 }
 
 public class MuteRemoteContent

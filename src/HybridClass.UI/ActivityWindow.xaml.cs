@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using HybridClass.Models;
 
@@ -25,6 +26,14 @@ public partial class ActivityWindow
     private void OnLaunchClick(object sender, RoutedEventArgs e)
     {
         UICommands.SendActivityQuestionCommand?.Execute(GlobalInformation.DisplayInfo?.Activity);
+    }
+
+    /// <summary>活动进行中不关窗口（结束活动按钮要留着）；结果阶段关窗口等于点关闭</summary>
+    protected override void OnClosing(CancelEventArgs e)
+    {
+        e.Cancel = _activity.ActivityState is ActivityState.ActivityRunning or ActivityState.ActivityEnd;
+        if (_activity.ActivityState == ActivityState.ActivityEnd) OnCloseResultClick(this, new RoutedEventArgs());
+        base.OnClosing(e);
     }
 
     /// <summary>看完结果后收起结果</summary>

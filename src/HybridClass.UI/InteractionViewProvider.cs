@@ -36,7 +36,7 @@ public abstract class InteractionViewProvider : IInteractionViewProvider
         if (CameraWindows.TryGetValue(student.Uid, out var window)) return window;
         window = new CameraRenderWindow(student) { Owner = _owner };
         window.Closed += (_, _) => CameraWindows.Remove(student.Uid);
-        Place(window, CameraWindows.Count);
+        Place(window, Enumerable.Range(0, CameraWindows.Count + 1).First(i => CameraWindows.Values.All(w => !Equals(w.Tag, i))));
         CameraWindows[student.Uid] = window;
         return window;
     }
@@ -51,9 +51,10 @@ public abstract class InteractionViewProvider : IInteractionViewProvider
         foreach (var window in CameraWindows.Values.ToList()) window.Close();
     }
 
-    /// <summary>Puts the index-th camera window into its place in rows inside the area.</summary>
+    /// <summary>Puts the index-th camera window into its place in rows inside the area; its Tag keeps the slot.</summary>
     protected void Place(Window window, int index)
     {
+        window.Tag = index;
         var area = Area();
         var columns = Math.Max(1, (int)(area.Width / TransformationService.CorrectMinWidth));
         window.Width = TransformationService.CorrectMinWidth;
@@ -67,7 +68,8 @@ public abstract class InteractionViewProvider : IInteractionViewProvider
     {
         var scale = ScreenCaptureAreaHelper.GetScale(_owner);
         var area = TransformationService.TransformationArea;
-        return new Rect(_owner.Left + area.Left / scale.X, _owner.Top + area.Top / scale.Y,
+        var origin = _owner.PointToScreen(new Point()); // Left/Top of a maximized window are its restore position
+        return new Rect((origin.X + area.Left) / scale.X, (origin.Y + area.Top) / scale.Y,
                         Math.Max(0, area.Right - area.Left) / scale.X, Math.Max(0, area.Bottom - area.Top) / scale.Y);
     }
 }

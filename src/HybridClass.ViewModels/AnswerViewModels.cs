@@ -120,4 +120,7 @@ public class ChoiceOption : ViewModelBase
 }
 
 /// <summary>一个选项：选择人数、选择的学生、是否正确答案</summary>
-public record ChoiceOptionResult(string Letter, int Count, IReadOnlyList<string> StudentNames, bool IsRight);
+public record ChoiceOptionResult(string Letter, int Count, IReadOnlyList<string> StudentNames, bool IsRight)
+{
+    public string Names => string.Join("、", StudentNames);
+}

@@ -8,7 +8,19 @@ public class ChatViewModel : ViewModelBase
     /// <summary>全体禁言</summary>
     public bool IsMuted { get; set => SetProperty(ref field, value); }
 
+    public ChatViewModel() => ChatMessages.CollectionChanged += (_, _) => OnPropertyChanged(nameof(UnreadCount));
+
     public ChatMessageCollection ChatMessages { get; } = new();
+
+    /// <summary>未读消息数，显示在主窗口的聊天按钮上</summary>
+    public int UnreadCount => ChatMessages.Count(m => !m.HasBeenRead);
+
+    /// <summary>聊天窗口显示时全部已读</summary>
+    public void MarkAllRead()
+    {
+        foreach (var message in ChatMessages) message.HasBeenRead = true;
+        OnPropertyChanged(nameof(UnreadCount));
+    }
 
     public ObservableCollection<string> ToastMessages { get; } = new();
 

@@ -13,7 +13,17 @@ public class DeviceViewModel : ViewModelBase
 
     public LiveDeviceItem? CurrentCamera { get; set => SetProperty(ref field, value); }
 
-    public LiveDeviceItem? CurrentMicrophone { get; set => SetProperty(ref field, value); }
+    /// <summary>没有麦克风时 CurrentMicrophoneState 为 Disconnected，再有麦克风时回到 On</summary>
+    public LiveDeviceItem? CurrentMicrophone
+    {
+        get;
+        set
+        {
+            SetProperty(ref field, value);
+            if (value == null) CurrentMicrophoneState = MicrophoneState.Disconnected;
+            else if (CurrentMicrophoneState == MicrophoneState.Disconnected) CurrentMicrophoneState = MicrophoneState.On;
+        }
+    }
 
     public LiveDeviceItem? CurrentSpeaker { get; set => SetProperty(ref field, value); }
 

@@ -119,7 +119,11 @@ public sealed class LiveProviderStandIn : ILiveProvider
 
     public Task StopMicrophoneDeviceTestAsync() => SetTesting(AudioDeviceType.Microphone, false);
 
-    public Task StartSpeakerDeviceTestAsync(string filePath) => SetTesting(AudioDeviceType.Speaker, true);
+    public Task StartSpeakerDeviceTestAsync(string filePath)
+    {
+        Play(filePath);
+        return SetTesting(AudioDeviceType.Speaker, true);
+    }
 
     public Task StopSpeakerDeviceTestAsync() => SetTesting(AudioDeviceType.Speaker, false);
 
@@ -133,7 +137,14 @@ public sealed class LiveProviderStandIn : ILiveProvider
         lock (_lock) _excludedWindows.ExceptWith(windows ?? new List<IntPtr>());
     }
 
-    public void PlayMusic(string filePath, bool once) => Log.Message($"[LiveSdk] 播放 {filePath}");
+    public void PlayMusic(string filePath, bool once) => Play(filePath);
+
+    /// <summary>Nothing is played: the file is only looked for.</summary>
+    private static void Play(string filePath)
+    {
+        if (File.Exists(filePath)) Log.Message($"[LiveSdk] 播放 {filePath}");
+        else Log.Error($"[LiveSdk] 要播放的文件不存在 {filePath}");
+    }
 
     public void Dispose() => _poller.Stop();
 

@@ -237,6 +237,7 @@ public class Course(CourseSeed seed)
     public Envelope Chat(string uid, string text)
     {
         if (!_roster.ContainsKey(uid)) return NotOnRoster(uid);
+        if (_allChatMuted || _chatMuted.Contains(uid)) return Envelope.Fail(4106, "已被禁言");
         var message = AddMessage(uid, _roster[uid], text);
         _imEvents.Add(new { type = "message", message });
         return Envelope.Ok(new ChatMessageInfo { MessageId = message.MessageId });
@@ -251,9 +252,15 @@ public class Course(CourseSeed seed)
         return Envelope.Ok();
     }
 
-    /// <summary>Queues an IM event (<paramref name="im"/>) or a stream event as given.</summary>
+    /// <summary>Queues an IM event (<paramref name="im"/>) or a stream event as given; a student's refused microResult frees the stage as micro/stop does.</summary>
     public Envelope QueueEvent(bool im, JsonElement e)
     {
+        if (im && e.TryGetProperty("type", out var type) && type.GetString() == "microResult"
+            && e.Deserialize<MicroResult>(JsonSerializerOptions.Web) is { Success: false, Uid: { } uid })
+        {
+            StopMicro([uid]);
+        }
+
         (im ? _imEvents : _streamEvents).Add(e);
         return Envelope.Ok();
     }

@@ -22,6 +22,11 @@ namespace LiveServer
                 lock (course) return action(course);
             }
 
+            // The teacher's client sends its user id: another user's login has lapsed. The stand-ins and students send none.
+            app.Use((context, next) => context.Request.Headers["X-User-Id"] is [{ } user] && user != course.Seed.Teacher.Uid
+                ? context.Response.WriteAsJsonAsync(Envelope.Fail(4001, "用户登录信息已失效"))
+                : next(context));
+
             var live = app.MapGroup("/api/live/{liveId}");
             live.MapGet("/argument", (string liveId) => With(liveId, c => c.GetArgument()));
             live.MapGet("/members", (string liveId, int pageNo, int pageSize) => With(liveId, c => c.GetMembers(pageNo, pageSize)));

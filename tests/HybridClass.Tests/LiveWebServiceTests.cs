@@ -33,6 +33,7 @@ public class LiveWebServiceTests : IAsyncLifetime
         _server = LiveServerApp.Build(["--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning"]);
         await _server.StartAsync();
         GlobalInformation.CommandOptions.ServerUrl = _server.Urls.First();
+        GlobalInformation.CommandOptions.UserId = "teacher-1";
         _service = new LiveWebService(_seen.Add);
     }
 
@@ -75,6 +76,16 @@ public class LiveWebServiceTests : IAsyncLifetime
         var ended = await _service.GetLiveArgumentAsync(CourseId);
         Assert.False(ended.Success);
         Assert.Equal(40104, ended.ErrorCode);
+    }
+
+    [Fact]
+    public async Task TeacherCallFromAnotherUser_ComesBackAs4001()
+    {
+        GlobalInformation.CommandOptions.UserId = "teacher-2";
+
+        var response = await _service.GetLiveArgumentAsync(CourseId);
+
+        Assert.Equal((false, 4001), (response.Success, response.ErrorCode));
     }
 
     [Fact]

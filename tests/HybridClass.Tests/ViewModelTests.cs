@@ -126,6 +126,23 @@ public class ChatViewModelTests
     }
 }
 
+public class DeviceViewModelTests
+{
+    [Fact]
+    public void MicrophoneState_DisconnectedWithoutMicrophone_OnWhenOneComesBack()
+    {
+        var builtIn = new LiveDeviceItem { Pid = "mic-0" };
+        var devices = new DeviceViewModel { CurrentMicrophone = builtIn, CurrentMicrophoneState = MicrophoneState.Muted };
+
+        devices.CurrentMicrophone = new LiveDeviceItem { Pid = "mic-1" };
+        Assert.Equal(MicrophoneState.Muted, devices.CurrentMicrophoneState);
+        devices.CurrentMicrophone = null;
+        Assert.Equal(MicrophoneState.Disconnected, devices.CurrentMicrophoneState);
+        devices.CurrentMicrophone = builtIn;
+        Assert.Equal(MicrophoneState.On, devices.CurrentMicrophoneState);
+    }
+}
+
 public class UpStageViewModelTests
 {
     [Fact]

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace HybridClass.Core.WebService;
 
 /// <summary>
-/// 后台接口的 HTTP/JSON 客户端，地址是 GlobalInformation.CommandOptions.ServerUrl。
+/// 后台接口的 HTTP/JSON 客户端，地址是 GlobalInformation.CommandOptions.ServerUrl，每次请求带上用户 id（X-User-Id）。
 /// 每次请求后把结果交给 handler（它抛出的异常会传给调用方）。
 /// </summary>
 public class LiveWebService : ILiveWebService
@@ -86,6 +86,7 @@ public class LiveWebService : ILiveWebService
         try
         {
             using var request = new HttpRequestMessage(method, url);
+            request.Headers.Add("X-User-Id", GlobalInformation.CommandOptions.UserId);
             if (body != null)
             {
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");

@@ -12,6 +12,9 @@ public partial class HybridChatWindow
     {
         InitializeComponent();
         DataContext = _viewModel = viewModel;
+        // 窗口显示着时，消息都算已读
+        Activated += (_, _) => viewModel.MarkAllRead();
+        viewModel.ChatMessages.CollectionChanged += (_, _) => { if (IsVisible) viewModel.MarkAllRead(); };
     }
 
     private void OnSendClick(object sender, RoutedEventArgs e)

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Data;
 using HybridClass.Models;
 
@@ -17,7 +18,7 @@ public partial class HybridLiveSettingWindow
     /// <summary>Only the user's choice reaches the source (SourceUpdated); a list refresh leaving nothing selected is ignored.</summary>
     private void OnDeviceSelected(object sender, DataTransferEventArgs e)
     {
-        var comboBox = (System.Windows.Controls.ComboBox)sender;
+        var comboBox = (ComboBox)sender;
         if (comboBox.SelectedItem != null) UICommands.DeviceSelected?.Execute(comboBox.Tag);
     }
 
@@ -42,8 +43,12 @@ public class IwbLiveSettingWindow : HybridLiveSettingWindow
 {
     private readonly bool? _showShareAfterClose;
 
-    public IwbLiveSettingWindow(DeviceViewModel viewModel, bool? showShareAfterClose) : base(viewModel) =>
+    /// <summary>IwbLive pushes the screen: no camera row (row 0).</summary>
+    public IwbLiveSettingWindow(DeviceViewModel viewModel, bool? showShareAfterClose) : base(viewModel)
+    {
         _showShareAfterClose = showShareAfterClose;
+        foreach (var row0 in ((Grid)Content).Children.OfType<FrameworkElement>().Where(e => Grid.GetRow(e) == 0)) row0.Visibility = Visibility.Collapsed;
+    }
 
     protected override void OnClosed(EventArgs e)
     {

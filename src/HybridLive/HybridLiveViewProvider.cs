@@ -296,7 +296,7 @@ namespace HybridClass.Shell.HybridLive
                 : LiveRoomLayoutType.SidebarHidden;
 
             UICommands.UpdateTransformationArea?.Execute(liveRoomLayoutType);
-            InteractionViewInstance?.ResetAllCameraRenderWindow(LiveRoomLayoutType.SidebarShow);
+            InteractionViewInstance?.ResetAllCameraRenderWindow(liveRoomLayoutType);
 
             // Exclusion is lifted only after the live room is visible and its layout restored.
             ExcludedLiveWindowShare(false);

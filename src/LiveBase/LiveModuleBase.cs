@@ -162,7 +162,17 @@ internal abstract class LiveModuleBase
         LiveTimeManager.ShowForceEndCourseTime = TimeSpan.FromSeconds(response.Data.EndTimestamp - response.Data.StartTimestamp)
                                                          .Add(TimeSpan.FromMinutes(LiveTimeManager.ForceEndCourseAheadOfTime));
         _viewModel.CourseName = response.Data.CourseName;
-        InitIM(response.Data.ImInfo);
+        try
+        {
+            await InitIM(response.Data.ImInfo);
+        }
+        catch (Exception e)
+        {
+            Log.Error("加入即时通讯房间失败", e);
+            OnStartPushFailed("加入即时通讯房间失败", e.HResult);
+            return;
+        }
+
         if (await InitLiveProvider(response.Data.LiveInfo))
         {
             OnStartPushSuccessed();
@@ -249,7 +259,7 @@ internal abstract class LiveModuleBase
     {
         Collections.ReportFlowInfo("AccountKick", "收到账号被踢通知", reason);
         Log.Message("[IM] 收到账号被踢通知 " + reason);
-        LiveProvider.StopPushAsync();
+        LiveProvider?.StopPushAsync();
         Application.Current.Dispatcher.InvokeAsync(() => { _viewProvider.InteractionView?.CloseAllInteractiveWindow(); });
         _viewProvider.ShowCourseEndWindow("已在其他设备开启直播，当前直播已停止");
         ImProvider.ExitRoom();
@@ -750,7 +760,7 @@ internal abstract class LiveModuleBase
             switch (e.DeviceType)
             {
                 case MediaDeviceType.Camera:
-                    UpdateDeviceList(e,
+                    await UpdateDeviceList(e,
                                      () => viewModel.CameraDeviceItems,
                                      () => viewModel.CurrentCamera,
                                      item =>
@@ -762,7 +772,7 @@ internal abstract class LiveModuleBase
                                      });
                     break;
                 case MediaDeviceType.Microphone:
-                    UpdateDeviceList(e,
+                    await UpdateDeviceList(e,
                                      () => viewModel.MicrophoneDeviceItems,
                                      () => viewModel.CurrentMicrophone,
                                      item =>
@@ -971,7 +981,7 @@ internal abstract class LiveModuleBase
         Collections.ReportFlowInfo("EndCourse", "开始结束课堂流程", "");
         _viewProvider.ShowLoading("正在结束课堂");
         LiveProvider?.StopPushAsync();
-        _viewProvider!.InteractionView!.CloseAllInteractiveWindow();
+        _viewProvider.InteractionView?.CloseAllInteractiveWindow();
         _viewModel.EndCourseViewModel.IsRequestEndCourse = true;
         IResponse<EndCourseData?> response = await LiveWebService.StopLiveAsync(CourseUid);
         LogResponse("结束课堂", response);

@@ -79,8 +79,9 @@ public class StudentListViewModelTests
         }
         finally
         {
-            SynchronizationContext.SetSynchronizationContext(previous);
+            SynchronizationContext.SetSynchronizationContext(null); // no context: later tests change the lists in place
             ViewModelBase.UseCurrentContext();
+            SynchronizationContext.SetSynchronizationContext(previous);
         }
     }
 

@@ -367,8 +367,8 @@ internal abstract class LiveModuleBase
                 LiveProvider = LiveServiceFactory.GetLiveShareInstance(liveInfo);
                 UnregisterLiveEvent(LiveProvider);
                 RegisterLiveEvent(LiveProvider);
-                var params1 = LiveServiceFactory.GetLiveDynamicParams(liveInfo.Type);
-                await LiveProvider.StartPushAsync(liveInfo.PushParam, params1);
+                var dynamicParams = LiveServiceFactory.GetLiveDynamicParams(liveInfo.Type);
+                await LiveProvider.StartPushAsync(liveInfo.PushParam, dynamicParams);
                 LiveProvider.UpdateScreenCaptureRect(GlobalInformation.CaptureRect);
                 return true;
             }
@@ -493,9 +493,9 @@ internal abstract class LiveModuleBase
         _viewProvider.ShowInfoWindow(studentViewModel.Name + " 已上台");
     }
 
-    private void RenderRemoteAction(string userId, IntPtr intPtr)
+    private void RenderRemoteAction(string userId, IntPtr windowHandle)
     {
-        LiveProvider.StartRemoteStreamAsync(userId, intPtr);
+        LiveProvider.StartRemoteStreamAsync(userId, windowHandle);
     }
 
     private void LiveProviderOnNetworkQualityChanged(object? sender, NetworkQualityChangedEventArgs e)
@@ -1012,7 +1012,7 @@ internal abstract class LiveModuleBase
         }
 
         LiveTimeManager.Release();
-        System.Windows.Application.Current.Shutdown();
+        Application.Current.Shutdown();
     }
 
     private async void OnStageEnabledChanged(bool isEnabled)
@@ -1105,9 +1105,9 @@ internal abstract class LiveModuleBase
                         };
         var json = JsonConvert.SerializeObject(imMessage);
         ImProvider?.SendSingleCommandAsync(json, uid);
-        var ex   = mute ? "MuteRemote" : "UnmuteRemote";
-        var text = mute ? "静音" : "取消静音";
-        Collections.ReportFlowInfo(ex, $"{text} 学生 {student.Name} {student.Uid}", json);
+        var reportType = mute ? "MuteRemote" : "UnmuteRemote";
+        var text       = mute ? "静音" : "取消静音";
+        Collections.ReportFlowInfo(reportType, $"{text} 学生 {student.Name} {student.Uid}", json);
     }
 
     private void OnAddExcludedShareWindow(List<IntPtr>? windows)
